@@ -147,7 +147,7 @@ namespace SamplesBrowser
             e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
             e.Graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
 
-            var sf = StringFormat.GenericTypographic;
+            var sf = new StringFormat(StringFormat.GenericTypographic);
             sf.Alignment = StringAlignment.Center;
             sf.LineAlignment = StringAlignment.Center;
 
