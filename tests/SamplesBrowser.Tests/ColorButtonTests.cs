@@ -10,7 +10,7 @@ namespace SamplesBrowser.Tests
 {
     public class ColorButtonTests
     {
-        private static void Raise(ColorButton button, string handler, EventArgs e = null)
+        internal static void Raise(ColorButton button, string handler, EventArgs e = null)
         {
             typeof(ColorButton).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(button, new object[] { e ?? new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -58,9 +57,8 @@ namespace SamplesBrowser.Tests
 
         private static void Press(ColorButton button)
         {
-            foreach (var handler in new[] { "OnMouseDown", "OnClick" })
-                typeof(ColorButton).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(button, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
+            ColorButtonTests.Raise(button, "OnMouseDown");
+            ColorButtonTests.Raise(button, "OnClick");
         }
 
         private static void WaitFor(Func<bool> condition)
