@@ -187,23 +187,23 @@ namespace SamplesBrowser
                 switch (state)
                 {
                     case State.Normal:
-                        e.Graphics.FillPath(new SolidBrush(normalColor), gp);
-                        e.Graphics.DrawString(Text, Font, new SolidBrush(ForeColor), rValue, sf);
+                        using (var fill = new SolidBrush(normalColor)) e.Graphics.FillPath(fill, gp);
+                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
                         break;
                     case State.MouseOver:
-                        e.Graphics.FillPath(new SolidBrush(hoverColor), gp);
-                        e.Graphics.DrawString(Text, Font, new SolidBrush(ForeColor), rValue, sf);
+                        using (var fill = new SolidBrush(hoverColor)) e.Graphics.FillPath(fill, gp);
+                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
                         break;
                     case State.Clicked:
-                        e.Graphics.FillPath(new SolidBrush(pressedColor), gp);
-                        e.Graphics.DrawString(Text, Font, new SolidBrush(ForeColor), rValue, sf);
+                        using (var fill = new SolidBrush(pressedColor)) e.Graphics.FillPath(fill, gp);
+                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
                         break;
                 }
             }
             else
             {
-                e.Graphics.FillPath(new SolidBrush(disabledColor), gp);
-                e.Graphics.DrawString(Text, Font, new SolidBrush(SystemColors.GrayText), rValue, sf);
+                using (var fill = new SolidBrush(disabledColor)) e.Graphics.FillPath(fill, gp);
+                using (var text = new SolidBrush(SystemColors.GrayText)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
             }
 
             // The image is centred and drawn at its own size after the text, so it covers any text
@@ -222,6 +222,9 @@ namespace SamplesBrowser
                     e.Graphics.DrawRectangle(borderPen, ClientRectangle);
                 }
             }
+
+            gp.Dispose();
+            sf.Dispose();
         }
 
         /// <summary>
