@@ -60,7 +60,7 @@ namespace SamplesBrowser
         /// </summary>
         public bool Load()
         {
-            var exeDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            var exeDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var samplesRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ByteScout Samples");
 
             var productspath = Path.Combine(exeDir, "products.xml");
