@@ -175,10 +175,10 @@ namespace SamplesBrowser
                 gp.AddLine(r.Left, r.Bottom, r.Left, r.Top);
             }
 
-            var rValue = ClientRectangle;
+            var textBounds = ClientRectangle;
             // Text is laid out 3 pixels inside each edge, so the default 200x40 button centres its
             // caption in 194x34.
-            rValue.Inflate(-3, -3);
+            textBounds.Inflate(-3, -3);
 
             // When disabled, the state is ignored and the disabled colour with system grey text is
             // always used.
@@ -188,22 +188,22 @@ namespace SamplesBrowser
                 {
                     case State.Normal:
                         using (var fill = new SolidBrush(normalColor)) e.Graphics.FillPath(fill, gp);
-                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
+                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, textBounds, sf);
                         break;
                     case State.MouseOver:
                         using (var fill = new SolidBrush(hoverColor)) e.Graphics.FillPath(fill, gp);
-                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
+                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, textBounds, sf);
                         break;
                     case State.Clicked:
                         using (var fill = new SolidBrush(pressedColor)) e.Graphics.FillPath(fill, gp);
-                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
+                        using (var text = new SolidBrush(ForeColor)) e.Graphics.DrawString(Text, Font, text, textBounds, sf);
                         break;
                 }
             }
             else
             {
                 using (var fill = new SolidBrush(disabledColor)) e.Graphics.FillPath(fill, gp);
-                using (var text = new SolidBrush(SystemColors.GrayText)) e.Graphics.DrawString(Text, Font, text, rValue, sf);
+                using (var text = new SolidBrush(SystemColors.GrayText)) e.Graphics.DrawString(Text, Font, text, textBounds, sf);
             }
 
             // The image is centred and drawn at its own size after the text, so it covers any text
